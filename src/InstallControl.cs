@@ -125,8 +125,15 @@ namespace InstallVs
         /// </summary>
         private void UninstallButton_Click(object sender, EventArgs e)
         {
-            Utils.DelectDir(Application.StartupPath);
-            MessageBox.Show("卸载完成");
+            try
+            {
+                Utils.DelectDir(Application.StartupPath);
+                MessageBox.Show("卸载完成");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
     }
 }

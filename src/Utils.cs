@@ -332,7 +332,7 @@ namespace InstallVs
                 FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();
 
                 // If uninstall.xml is missing or invalid, files is null or the read throws. Either
-                // way the outer catch ends the whole cleanup silently.
+                // way the outer catch hands the error on to the caller.
                 var files = DESerializer<Uninstallxml>(File.ReadAllText(srcPath + "\\uninstall.xml")).Files;
                 foreach (FileSystemInfo i in fileinfo)
                 {
@@ -366,8 +366,9 @@ namespace InstallVs
                     File.Delete(uninstallXmlPath);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new Exception("删除文件异常: " + ex.Message, ex);
             }
         }
         /// <summary>
@@ -545,9 +546,10 @@ namespace InstallVs
             var dt = Manifeststr();
             if (dt != null)
             {
-                // A null InstallLocation still yields a relative path. The returned key is never
-                // closed here.
+                // A null InstallLocation still yields a relative path. The key is closed once the
+                // path is read.
                 var basePath = (string)dt.GetValue("InstallLocation") + @"\otools for excel.dll";
+                dt.Close();
                 if (File.Exists(basePath))
                 {
                     return FileVersionInfo.GetVersionInfo(basePath).FileVersion;

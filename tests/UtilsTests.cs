@@ -34,12 +34,12 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public void DelectDir_WithoutUninstallXmlDeletesNothing()
+        public void DelectDir_WithoutUninstallXmlThrowsAndDeletesNothing()
         {
             string dir = NewDir();
             File.WriteAllText(Path.Combine(dir, "a.dll"), "");
 
-            Utils.DelectDir(dir);
+            Assert.Throws<Exception>(() => Utils.DelectDir(dir));
 
             Assert.True(File.Exists(Path.Combine(dir, "a.dll")));
         }
