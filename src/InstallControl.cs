@@ -41,7 +41,7 @@ namespace InstallVs
         private void InstallControl_Load(object sender, EventArgs e)
         {
             versionLabel.Text = "已安装版本：" + (Utils.AppVersion() ?? "未安装");
-            UpdateResponse update = Utils.Get();
+            UpdateResponse update = Utils.GetUpdate();
             if (update != null && bool.TryParse(update.Has, out bool has) && has)
             {
                 versionLabel.Text += "\n最新版本：" + update.Version;
@@ -58,14 +58,14 @@ namespace InstallVs
                 MessageBox.Show("请以管理员身份运行此程序。");
                 return;
             }
-            if (!Utils.IsNetVersionHigherThan40())
+            if (!Utils.IsNetVersionHigherThan451())
             {
                 MessageBox.Show("请先安装 .NET Framework 4.5.2 或更高版本。");
                 return;
             }
 
             // 安装VSTO运行时
-            if (!Utils.CheckOfficeRuntime() && Utils.gotOfficeRuntimer() == null)
+            if (!Utils.CheckOfficeRuntime() && Utils.FindOfficeRuntime() == null)
             {
                 string msiPath = Path.Combine(Path.GetTempPath(), "vstor_redist.msi");
                 Utils.ExtractResource("InstallVs.vstor_redist.msi", msiPath);
@@ -99,7 +99,7 @@ namespace InstallVs
             File.WriteAllText(Path.Combine(installPath, "uninstall.xml"), Utils.XmlSerialize(new Uninstallxml { Files = files }));
 
             // 注册插件
-            Utils.SetRegdite(new Appinfor
+            Utils.RegisterAddin(new Appinfor
             {
                 Addin = new Addin
                 {
@@ -115,8 +115,8 @@ namespace InstallVs
                 InstallLocation = installPath,
                 Publisher = Application.CompanyName
             });
-            Utils.creatStartMenu(new StartMenu(Application.ExecutablePath, AppName, AppName + " 安装程序") { WorkingDirectory = installPath });
-            Utils.fileAcces();
+            Utils.CreateStartMenu(new StartMenu(Application.ExecutablePath, AppName, AppName + " 安装程序") { WorkingDirectory = installPath });
+            Utils.SetFolderAccess();
             MessageBox.Show("安装完成");
         }
 
@@ -127,7 +127,7 @@ namespace InstallVs
         {
             try
             {
-                Utils.DelectDir(Application.StartupPath);
+                Utils.DeleteInstalledFiles(Application.StartupPath);
                 MessageBox.Show("卸载完成");
             }
             catch (Exception ex)

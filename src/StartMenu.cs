@@ -1,7 +1,7 @@
 namespace InstallVs
 {
     /// <summary>
-    /// Carries the values for one start-menu shortcut. IconLocation is stored but creatStartMenu
+    /// Carries the values for one start-menu shortcut. IconLocation is stored but CreateStartMenu
     /// never reads it; the icon is always taken from AppInstaller.
     /// </summary>
     internal class StartMenu

@@ -30,11 +30,11 @@ namespace InstallVs
         /// 获取注册表是否有excel的插件详情
         /// </summary>
         /// <returns></returns>
-        public static RegistryKey Manifeststr()
+        public static RegistryKey GetUninstallKey()
         {
             // Returns null when the uninstall key for the add-in does not exist. The caller owns
             // the returned key and must close it.
-            var dt = registstr();
+            var dt = UninstallKeyPath();
             if (dt != null)
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(dt, false);
@@ -51,7 +51,7 @@ namespace InstallVs
             return null;
         }
 
-        public static bool IsNetVersionHigherThan40()
+        public static bool IsNetVersionHigherThan451()
         {
             const string version40ReleaseKeyPath = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full";
 
@@ -76,7 +76,7 @@ namespace InstallVs
         /// 从服务器获取插件的更新信息
         /// </summary>
         /// <returns>更新信息，失败时返回null</returns>
-        public static UpdateResponse Get()
+        public static UpdateResponse GetUpdate()
         {
             // basurl must end with "/" because the path is appended without a separator.
             request = (HttpWebRequest)WebRequest.Create(InstallControl.basurl + "public/updateversionhas");
@@ -103,7 +103,7 @@ namespace InstallVs
             }
 
         }
-        public static RegistryKey gotOfficeRuntimer()
+        public static RegistryKey FindOfficeRuntime()
         {
             var uninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             // Reads the default view only, so on 64-bit systems a runtime listed under the 32-bit
@@ -264,11 +264,11 @@ namespace InstallVs
         /// </summary>
         /// <param name="appinfor"></param>
         /// <exception cref="Exception"></exception>
-        public static void SetRegdite(Appinfor appinfor)
+        public static void RegisterAddin(Appinfor appinfor)
         {
             // The WPS whitelist and the Excel add-in key are written under the current user only.
             // The uninstall entry goes under the machine key, which needs administrator rights.
-            var dt = registstr();
+            var dt = UninstallKeyPath();
             // 2. 打开/创建特定的注册表键
             string subKey = @"SOFTWARE\kingsoft\Office\ET\AddinsWL";
             RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true) ?? Registry.CurrentUser.CreateSubKey(subKey);
@@ -302,7 +302,7 @@ namespace InstallVs
 
             win.Close();
         }
-        public static string registstr()
+        public static string UninstallKeyPath()
         {
 
             // The path depends on the OS bitness, not the process bitness, so a 32-bit process on
@@ -321,7 +321,7 @@ namespace InstallVs
         /// 删除文件
         /// </summary>
         /// <param name="srcPath"></param>
-        public static void DelectDir(string srcPath)
+        public static void DeleteInstalledFiles(string srcPath)
         {
             try
             {
@@ -333,7 +333,7 @@ namespace InstallVs
 
                 // If uninstall.xml is missing or invalid, files is null or the read throws. Either
                 // way the outer catch hands the error on to the caller.
-                var files = DESerializer<Uninstallxml>(File.ReadAllText(srcPath + "\\uninstall.xml")).Files;
+                var files = XmlDeserialize<Uninstallxml>(File.ReadAllText(srcPath + "\\uninstall.xml")).Files;
                 foreach (FileSystemInfo i in fileinfo)
                 {
                     if (i is DirectoryInfo)
@@ -397,7 +397,7 @@ namespace InstallVs
         /// <typeparam name="T"></typeparam>
         /// <param name="strXML"></param>
         /// <returns></returns>
-        public static T DESerializer<T>(string strXML) where T : class
+        public static T XmlDeserialize<T>(string strXML) where T : class
         {
             try
             {
@@ -463,7 +463,7 @@ namespace InstallVs
         /// 创建开始菜单快捷方式
         /// </summary>
         /// <param name="app"></param>
-        public static void creatStartMenu(StartMenu app)
+        public static void CreateStartMenu(StartMenu app)
         {
             // 创建Shell对象
             IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
@@ -499,7 +499,7 @@ namespace InstallVs
         /// <summary>
         /// /设置软件访问权限
         /// </summary>
-        public static void fileAcces()
+        public static void SetFolderAccess()
         {
             // Hard-coded x86 Common Files path. If it is missing, the exception is reported in a
             // message box.
@@ -543,7 +543,7 @@ namespace InstallVs
         /// <returns></returns>
         public static string AppVersion()
         {
-            var dt = Manifeststr();
+            var dt = GetUninstallKey();
             if (dt != null)
             {
                 // A null InstallLocation still yields a relative path. The key is closed once the

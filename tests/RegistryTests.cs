@@ -13,7 +13,7 @@ namespace InstallVs.Tests
     {
         private static void Register(string installLocation)
         {
-            Utils.SetRegdite(new Appinfor
+            Utils.RegisterAddin(new Appinfor
             {
                 Addin = new Addin { Description = "d", FriendlyName = "f", LoadBehavior = 3, Manifest = "file:///x.vsto|vstolocal" },
                 DisplayName = "otools for excel",
@@ -26,7 +26,7 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public void SetRegdite_WritesExcelWpsAndUninstallKeys()
+        public void RegisterAddin_WritesExcelWpsAndUninstallKeys()
         {
             Register("/opt/otools");
 
@@ -40,7 +40,7 @@ namespace InstallVs.Tests
             {
                 Assert.Contains("otools for excel", wps.GetValueNames());
             }
-            using (RegistryKey uninstall = Utils.Manifeststr())
+            using (RegistryKey uninstall = Utils.GetUninstallKey())
             {
                 Assert.Equal("/opt/otools", uninstall.GetValue("InstallLocation"));
             }
@@ -60,14 +60,14 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public void IsNetVersionHigherThan40_OnlyAbove378758()
+        public void IsNetVersionHigherThan451_OnlyAbove378758()
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full"))
             {
                 key.SetValue("Release", 378758);
-                Assert.False(Utils.IsNetVersionHigherThan40());
+                Assert.False(Utils.IsNetVersionHigherThan451());
                 key.SetValue("Release", 378759);
-                Assert.True(Utils.IsNetVersionHigherThan40());
+                Assert.True(Utils.IsNetVersionHigherThan451());
             }
         }
 

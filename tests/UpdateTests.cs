@@ -36,11 +36,11 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public async Task Get_ReadsVersionAndHas()
+        public async Task GetUpdate_ReadsVersionAndHas()
         {
             Task<string> path = Serve("{\"Version\":\"2.1.0\",\"Has\":\"true\"}");
 
-            UpdateResponse reply = Utils.Get();
+            UpdateResponse reply = Utils.GetUpdate();
 
             Assert.Equal("/public/updateversionhas", await path);
             Assert.Equal("2.1.0", reply.Version);
@@ -48,14 +48,14 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public async Task Get_NullOnEmptyBodyOrNoServer()
+        public async Task GetUpdate_NullOnEmptyBodyOrNoServer()
         {
             Task<string> path = Serve("");
-            Assert.Null(Utils.Get());
+            Assert.Null(Utils.GetUpdate());
             await path;
 
             InstallControl.basurl = "http://127.0.0.1:" + port++ + "/";
-            Assert.Null(Utils.Get());
+            Assert.Null(Utils.GetUpdate());
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public void DelectDir_DeletesListedEntriesAndUninstallXml()
+        public void DeleteInstalledFiles_DeletesListedEntriesAndUninstallXml()
         {
             string dir = NewDir();
             Directory.CreateDirectory(Path.Combine(dir, "lib"));
@@ -28,18 +28,18 @@ namespace InstallVs.Tests
             File.WriteAllText(Path.Combine(dir, "b.txt"), "");
             File.WriteAllText(Path.Combine(dir, "uninstall.xml"), Utils.XmlSerialize(new Uninstallxml { Files = new List<string> { "lib/", "a.dll" } }));
 
-            Utils.DelectDir(dir);
+            Utils.DeleteInstalledFiles(dir);
 
             Assert.Equal(new[] { "b.txt", "keep" }, Directory.GetFileSystemEntries(dir).Select(Path.GetFileName).OrderBy(n => n));
         }
 
         [Fact]
-        public void DelectDir_WithoutUninstallXmlThrowsAndDeletesNothing()
+        public void DeleteInstalledFiles_WithoutUninstallXmlThrowsAndDeletesNothing()
         {
             string dir = NewDir();
             File.WriteAllText(Path.Combine(dir, "a.dll"), "");
 
-            Assert.Throws<Exception>(() => Utils.DelectDir(dir));
+            Assert.Throws<Exception>(() => Utils.DeleteInstalledFiles(dir));
 
             Assert.True(File.Exists(Path.Combine(dir, "a.dll")));
         }
@@ -49,8 +49,8 @@ namespace InstallVs.Tests
         {
             string xml = Utils.XmlSerialize(new Uninstallxml { Files = new List<string> { "lib/", "a.dll" } });
 
-            Assert.Equal(new[] { "lib/", "a.dll" }, Utils.DESerializer<Uninstallxml>(xml).Files);
-            Assert.Null(Utils.DESerializer<Uninstallxml>("<Uninstallxml><Files>"));
+            Assert.Equal(new[] { "lib/", "a.dll" }, Utils.XmlDeserialize<Uninstallxml>(xml).Files);
+            Assert.Null(Utils.XmlDeserialize<Uninstallxml>("<Uninstallxml><Files>"));
         }
 
         [Fact]
@@ -89,9 +89,9 @@ namespace InstallVs.Tests
         }
 
         [Fact]
-        public void CreatStartMenu_SavesShortcut()
+        public void CreateStartMenu_SavesShortcut()
         {
-            Utils.creatStartMenu(new StartMenu("/opt/otools/InstallVs.exe", "otools test", "描述") { WorkingDirectory = "/opt/otools" });
+            Utils.CreateStartMenu(new StartMenu("/opt/otools/InstallVs.exe", "otools test", "描述") { WorkingDirectory = "/opt/otools" });
 
             string[] lines = File.ReadAllLines("C:/ProgramData/Microsoft/Windows/Start Menu/Programs/Otools/otools test.lnk");
             Assert.Equal(new[] { "/opt/otools/InstallVs.exe", "/opt/otools", "描述", "/opt/otools/InstallVs.exe, 0" }, lines);
