@@ -34,10 +34,10 @@ namespace InstallVs
         {
             // Returns null when the uninstall key for the add-in does not exist. The caller owns
             // the returned key and must close it.
-            var dt = UninstallKeyPath();
-            if (dt != null)
+            var keyPath = UninstallKeyPath();
+            if (keyPath != null)
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(dt, false);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath, false);
                 if (key != null)
                 {
                     return key;
@@ -268,7 +268,7 @@ namespace InstallVs
         {
             // The WPS whitelist and the Excel add-in key are written under the current user only.
             // The uninstall entry goes under the machine key, which needs administrator rights.
-            var dt = UninstallKeyPath();
+            var keyPath = UninstallKeyPath();
             // 2. 打开/创建特定的注册表键
             string subKey = @"SOFTWARE\kingsoft\Office\ET\AddinsWL";
             RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true) ?? Registry.CurrentUser.CreateSubKey(subKey);
@@ -291,7 +291,7 @@ namespace InstallVs
             excelKey.Close();
 
             // 设置Windows系统软件
-            RegistryKey win = Registry.LocalMachine.OpenSubKey(dt, true) ?? Registry.LocalMachine.CreateSubKey(dt);
+            RegistryKey win = Registry.LocalMachine.OpenSubKey(keyPath, true) ?? Registry.LocalMachine.CreateSubKey(keyPath);
 
             win.SetValue("DisplayVersion", appinfor.DisplayVersion);
             win.SetValue("DisplayName", appinfor.DisplayName);
@@ -543,13 +543,13 @@ namespace InstallVs
         /// <returns></returns>
         public static string AppVersion()
         {
-            var dt = GetUninstallKey();
-            if (dt != null)
+            var key = GetUninstallKey();
+            if (key != null)
             {
                 // A null InstallLocation still yields a relative path. The key is closed once the
                 // path is read.
-                var basePath = (string)dt.GetValue("InstallLocation") + @"\otools for excel.dll";
-                dt.Close();
+                var basePath = (string)key.GetValue("InstallLocation") + @"\otools for excel.dll";
+                key.Close();
                 if (File.Exists(basePath))
                 {
                     return FileVersionInfo.GetVersionInfo(basePath).FileVersion;
