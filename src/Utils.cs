@@ -269,7 +269,7 @@ namespace InstallVs
             // The WPS whitelist and the Excel add-in key are written under the current user only.
             // The uninstall entry goes under the machine key, which needs administrator rights.
             var keyPath = UninstallKeyPath();
-            // 2. 打开/创建特定的注册表键
+            // 打开/创建特定的注册表键
             string subKey = @"SOFTWARE\kingsoft\Office\ET\AddinsWL";
             RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true) ?? Registry.CurrentUser.CreateSubKey(subKey);
             // Only the value's name matters to the whitelist, so its data is an empty string.
