@@ -437,8 +437,6 @@ namespace InstallVs
         {
             try
             {
-                string xmlString;
-
                 using (var stringWriter = new StringWriter())
                 {
 
@@ -449,10 +447,8 @@ namespace InstallVs
                     // Closing the StringWriter does not clear its buffer, so ToString still
                     // returns the text.
                     stringWriter.Close();
-                    xmlString = stringWriter.ToString();
+                    return stringWriter.ToString();
                 }
-
-                return xmlString;
             }
             catch (Exception ex)
             {
